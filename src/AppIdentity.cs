@@ -103,6 +103,6 @@ public sealed record AppIdentity
 
         var start = (startPath ?? "").Trim();
         if (start.Length == 0) return server;
-        return server + (start.StartsWith('/') ? start : "/" + start);
+        return server + (start.StartsWith("/") ? start : "/" + start);
     }
 }

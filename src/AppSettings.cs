@@ -1,3 +1,5 @@
+using System.Text.Json;
+
 namespace LanlaRo;
 
 /// <summary>
@@ -12,4 +14,20 @@ public sealed record AppSettings
     /// </summary>
     public string ServerUrl { get; init; } = "https://app.vendor.example";
     public string UpdateChannel { get; init; } = "stable";
+
+    /// <summary>
+    /// A missing or unreadable file gives the defaults. The path is the app's settings.json unless given.
+    /// </summary>
+    public static AppSettings Load(string? path = null)
+    {
+        try { return JsonSerializer.Deserialize<AppSettings>(File.ReadAllText(path ?? AppIdentity.Current.SettingsPath)) ?? new(); }
+        catch { return new(); }
+    }
+
+    public void Save(string? path = null)
+    {
+        path ??= AppIdentity.Current.SettingsPath;
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllText(path, JsonSerializer.Serialize(this, new JsonSerializerOptions { WriteIndented = true }));
+    }
 }

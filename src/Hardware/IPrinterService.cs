@@ -16,3 +16,9 @@ public interface IPrinterService
     void AddPrinter(string name, string driverName, string portName);
     void SetPrinterPort(string name, string portName);
 }
+
+/// <summary>A printer found on USB.</summary>
+public sealed record UsbPrinterDevice(string Name, string PortName);
+
+/// <summary>A printer known to the spooler.</summary>
+public sealed record PrinterInfo(string Name, string DriverName, string PortName);

@@ -12,8 +12,8 @@ public static partial class PaymentTargetFactory
     /// ECMAScript mode keeps \w and \d to ASCII only. The port takes one to five digits and the
     /// baud any number of digits, so "zvt:serial:COM3:9600" matches.
     /// </summary>
-    [GeneratedRegex(@"^zvt:(tcp:[\w.-]+:\d{1,5}|serial:[\w.]+(:\d+)?)$", RegexOptions.ECMAScript)]
-    private static partial Regex TransportRegex();
+    private static readonly Regex Transport = new(@"^zvt:(tcp:[\w.-]+:\d{1,5}|serial:[\w.]+(:\d+)?)$", RegexOptions.ECMAScript);
+    private static Regex TransportRegex() => Transport;
 
     /// <summary>True for a well-formed, ASCII-only transport spec.</summary>
     public static bool IsValidTransport(string? spec) => spec is not null && TransportRegex().IsMatch(spec);

@@ -1,5 +1,4 @@
 using System.Text;
-using LanlaRo.Identity;
 
 namespace LanlaRo.Hardware.Zvt;
 
