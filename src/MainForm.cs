@@ -183,7 +183,7 @@ public sealed class MainForm : Form
                 break;
             default:
                 var response = await _host.HandleAsync(json);
-                _web.CoreWebView2.PostWebMessageAsJson(response);
+                if (!IsDisposed) _web.CoreWebView2.PostWebMessageAsJson(response);
                 break;
         }
     }
