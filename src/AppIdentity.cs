@@ -70,7 +70,7 @@ public sealed record AppIdentity
     /// logs or agent files.
     /// </summary>
     public string DataFolder => Path.Combine(
-        System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData),
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
         DataFolderName);
     public string SettingsPath => Path.Combine(DataFolder, "settings.json");
     public string ZvtLogPath => Path.Combine(DataFolder, "zvt-log.txt");

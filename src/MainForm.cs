@@ -111,13 +111,13 @@ public sealed class MainForm : Form
     public Task ClearCredentialsAsync() =>
         _web.CoreWebView2 == null
             ? Task.CompletedTask
-            : _web.CoreWebView2.Profile.ClearBrowsingDataAsync(Microsoft.Web.WebView2.Core.CoreWebView2BrowsingDataKinds.PasswordAutosave);
+            : _web.CoreWebView2.Profile.ClearBrowsingDataAsync(CoreWebView2BrowsingDataKinds.PasswordAutosave);
 
     public async Task SignOutAsync()
     {
         if (_web.CoreWebView2 == null) return;
         _profile = _store.Resolve(_profile.Id);
-        await _web.CoreWebView2.Profile.ClearBrowsingDataAsync(Microsoft.Web.WebView2.Core.CoreWebView2BrowsingDataKinds.Cookies);
+        await _web.CoreWebView2.Profile.ClearBrowsingDataAsync(CoreWebView2BrowsingDataKinds.Cookies);
         _web.CoreWebView2.Navigate(StartUrl);
     }
 
