@@ -6,17 +6,16 @@ namespace LanlaRo.Hardware.Zvt;
 /// Payment targets are referenced as <c>zvt:tcp:HOST:PORT</c> or
 /// <c>zvt:serial:PORT</c> (optionally followed by <c>:BAUD</c>).
 /// </summary>
-public static partial class PaymentTargetFactory
+public static class PaymentTargetFactory
 {
     /// <summary>
     /// ECMAScript mode keeps \w and \d to ASCII only. The port takes one to five digits and the
     /// baud any number of digits, so "zvt:serial:COM3:9600" matches.
     /// </summary>
     private static readonly Regex Transport = new(@"^zvt:(tcp:[\w.-]+:\d{1,5}|serial:[\w.]+(:\d+)?)$", RegexOptions.ECMAScript);
-    private static Regex TransportRegex() => Transport;
 
     /// <summary>True for a well-formed, ASCII-only transport spec.</summary>
-    public static bool IsValidTransport(string? spec) => spec is not null && TransportRegex().IsMatch(spec);
+    public static bool IsValidTransport(string? spec) => spec is not null && Transport.IsMatch(spec);
 
     /// <summary>Builds the payment target for a validated spec.</summary>
     /// <exception cref="ArgumentException">The spec does not match the transport grammar.</exception>
