@@ -27,7 +27,7 @@ public sealed class NativeHost
     IPrinterTarget? Target() => targetFactory(PrinterSpec.Parse(getSettings().Printer));
 
     IPaymentTarget CreatePayment(string transport) =>
-        (paymentFactory ?? (s => PaymentTargetFactory.Create(s, 180000, null)))(transport);
+        (paymentFactory ?? (s => PaymentTargetFactory.Create(s)))(transport);
 
     public async Task<string> HandleAsync(string messageJson)
     {
@@ -78,7 +78,7 @@ public sealed class NativeHost
                     {
                         var target = CreatePayment(transport);
                         _activePayment = target;
-                        var r = await target.PayAsync(amount, null);
+                        var r = await target.PayAsync(amount);
                         return Json(new JsonObject
                         {
                             ["id"] = id,
